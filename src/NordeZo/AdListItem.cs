@@ -374,10 +374,12 @@ namespace NordeZo
 
         private void linkListButton_Click(object sender, EventArgs e)
         {
-            // Places the drop-down at the button's left edge, directly below its bottom.
+            // Places the drop-down at the button's left edge, directly below its bottom. Bounds
+            // are in toolbar coordinates and the drop-down's in screen coordinates.
+            Point below = linkListButton.Owner.PointToScreen(new Point(linkListButton.Bounds.Left, linkListButton.Bounds.Top + linkListButton.Bounds.Height));
             linkListButton.DropDown.SetBounds(
-            linkListButton.Bounds.Left,
-            linkListButton.Bounds.Top + linkListButton.Bounds.Height,
+            below.X,
+            below.Y,
             linkListButton.DropDown.Width,
             linkListButton.DropDown.Height);
 

@@ -1,0 +1,8 @@
+namespace NordeZo
+{
+    enum ToolbarItemType
+    {
+        AdList,
+        Downloader
+    }
+}
