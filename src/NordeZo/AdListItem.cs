@@ -306,7 +306,7 @@ namespace NordeZo
             labelWmall.Text = strMall;
             labelWmall.Cursor = Cursors.Hand;
             labelWmall.Left = pictureBoxImg60.Right + 5;
-            labelWmall.ForeColor = Color.FromArgb(0x888888);
+            labelWmall.ForeColor = Color.FromArgb(255, 0x88, 0x88, 0x88);
             labelWmall.Font = new Font(labelWmall.Font.Name, labelWmall.Font.SizeInPoints, FontStyle.Bold);
             labelWmall.Size = new Size(350, 15);
             labelWmall.Tag = strTargetUrl;
@@ -320,7 +320,7 @@ namespace NordeZo
             labelProduct.AutoEllipsis = true;
             labelProduct.Left = labelWmall.Left;
             labelProduct.Top = labelWmall.Bottom + 1;
-            labelProduct.ForeColor = Color.FromArgb(0x888888);
+            labelProduct.ForeColor = Color.FromArgb(255, 0x88, 0x88, 0x88);
             labelProduct.Font = new Font(labelProduct.Font.Name, labelProduct.Font.SizeInPoints);
             labelProduct.Size = new Size(350, 15);
             labelProduct.Tag = strTargetUrl;
@@ -333,7 +333,7 @@ namespace NordeZo
             labelPrice.Cursor = Cursors.Hand;
             labelPrice.AutoEllipsis = true;
             labelPrice.Left = labelWmall.Left;
-            labelPrice.ForeColor = Color.FromArgb(0xf94209);
+            labelPrice.ForeColor = Color.FromArgb(255, 0xf9, 0x42, 0x09);
             labelPrice.Font = new Font(labelPrice.Font.Name, labelPrice.Font.SizeInPoints);
             labelPrice.Top = labelProduct.Bottom + 1;
             labelPrice.Size = new Size(350, 15);
