@@ -153,10 +153,10 @@ namespace NordeZo
 
         #region PInvoke
         private delegate int GetVideoDownInfo(
-                        [param: MarshalAs(UnmanagedType.LPTStr)] string strInputUrl,
-                        [param: MarshalAs(UnmanagedType.LPTStr)] string strFileUrl,
-                        [param: MarshalAs(UnmanagedType.LPTStr)] string strTitle,
-                        [param: MarshalAs(UnmanagedType.LPTStr)] string strFileType);
+                        [param: MarshalAs(UnmanagedType.LPWStr)] string strInputUrl,
+                        [param: MarshalAs(UnmanagedType.LPWStr)] string strFileUrl,
+                        [param: MarshalAs(UnmanagedType.LPWStr)] string strTitle,
+                        [param: MarshalAs(UnmanagedType.LPWStr)] string strFileType);
         #endregion
 
         private string getStringBetween(string source, string beginWith, string endWith)
@@ -355,7 +355,7 @@ namespace NordeZo
 
             foreach (Process p in ps)
             {
-                if (p.ProcessName.ToUpper() == "UMILEDOWNLOADMANAGER") return true;
+                if (p.ProcessName.ToUpper() == "SYNONODOWNLOADMANAGER") return true;
             }
 
             return false;

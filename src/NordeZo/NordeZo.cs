@@ -52,6 +52,22 @@ namespace NordeZo
         }
 
         /// <summary>
+        /// Asks the download manager to exit when the band closes, with the download button
+        /// disabled so that no download starts meanwhile.
+        /// </summary>
+        public override void CloseDW(uint dwReserved)
+        {
+            foreach (BaseToolbarItem item in toolbarItems)
+            {
+                if (item.TypeID != ToolbarItemType.Downloader) continue;
+                Downloader downloader = (Downloader)item;
+                downloader.EnableDownloadButton(false);
+                downloader.ExitDownloadManager();
+            }
+            base.CloseDW(dwReserved);
+        }
+
+        /// <summary>
         /// Opens url in the browser window the toolbar is in.
         /// </summary>
         public void SmartNavigate(string url)
