@@ -56,8 +56,8 @@ namespace BandObjectLib
     [Flags]
     public enum DBIMF : uint
     {
-        NORMAL = 0x0001,
-        FIXED = 0x0002,
+        NORMAL = 0x0000,
+        FIXED = 0x0001,
         FIXEDBMP = 0x0004,
         VARIABLEHEIGHT = 0x0008,
         UNDELETEABLE = 0x0010,

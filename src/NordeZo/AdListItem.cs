@@ -104,7 +104,7 @@ namespace NordeZo
             string whref = null;
             #endregion
 
-            string strXmlUrl = string.Format("http://search.ilikeclick.com/search_xml.php?ec=YOUR_AFFILIATE_ID&charset=euc-kr&max=50&pt=15&query={0}", strKeyword);
+            string strXmlUrl = string.Format("http://search.ilikeclick.com/search_xml.php?ec=YOUR_AFFILIATE_ID&charset=euc-kr&max=50&pt=15&query={0}", HttpUtility.UrlEncode(strKeyword));
 
             XmlTextReader xtr = new XmlTextReader(strXmlUrl);
             // With no resolver, no external DTDs or entities are fetched while reading the feed.

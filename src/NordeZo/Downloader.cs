@@ -42,10 +42,10 @@ namespace NordeZo
         private static extern IntPtr LoadLibrary([MarshalAs(UnmanagedType.LPStr)]string lpLibFileName);
 
         [DllImport("kernel32.dll")]
-        private static extern IntPtr GetProcAddress(int hModule, [MarshalAs(UnmanagedType.LPStr)]string lpProcName);
+        private static extern IntPtr GetProcAddress(IntPtr hModule, [MarshalAs(UnmanagedType.LPStr)]string lpProcName);
 
         [DllImport("kernel32.dll")]
-        private static extern bool FreeLibrary(int hModule);
+        private static extern bool FreeLibrary(IntPtr hModule);
         #endregion
 
         /// <summary>
@@ -154,9 +154,9 @@ namespace NordeZo
         #region PInvoke
         private delegate int GetVideoDownInfo(
                         [param: MarshalAs(UnmanagedType.LPWStr)] string strInputUrl,
-                        [param: MarshalAs(UnmanagedType.LPWStr)] string strFileUrl,
-                        [param: MarshalAs(UnmanagedType.LPWStr)] string strTitle,
-                        [param: MarshalAs(UnmanagedType.LPWStr)] string strFileType);
+                        [param: MarshalAs(UnmanagedType.LPWStr)] StringBuilder strFileUrl,
+                        [param: MarshalAs(UnmanagedType.LPWStr)] StringBuilder strTitle,
+                        [param: MarshalAs(UnmanagedType.LPWStr)] StringBuilder strFileType);
         #endregion
 
         private string getStringBetween(string source, string beginWith, string endWith)
@@ -199,12 +199,14 @@ namespace NordeZo
         {
             CreateDownloadManager();
 
-            // Loops until the manager has created its window. There is no timeout.
+            // Waits for the manager to create its window, checking every 100 ms for about 12 seconds.
+            int tries = 0;
             do
             {
+                if (tries++ > 0) System.Threading.Thread.Sleep(100);
                 EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
             }
-            while (hDMModule == IntPtr.Zero);
+            while (hDMModule == IntPtr.Zero && tries < 120);
 
             SendMessage(hDMModule, WM_USER, new IntPtr(1000), IntPtr.Zero);
         }
@@ -248,6 +250,7 @@ namespace NordeZo
                 else
                 {
                     engine.SaveString("dateCopyrightNotification", string.Format("{0:d}", DateTime.Now));
+                    form.Dispose();
                 }
             }
             #region 다운로드 DLL호출 용 변수 
@@ -255,25 +258,29 @@ namespace NordeZo
             
             // The parser DLL is loaded for each click and freed right after the call.
             hModule = LoadLibrary(engine.toolbarFolder + "\\TNWebVideoDownParser.dll");
-            funcPtrGetVideoDownInfo = GetProcAddress(((IntPtr)hModule).ToInt32(), "GetVideoDownInfo");
+            funcPtrGetVideoDownInfo = GetProcAddress(hModule, "GetVideoDownInfo");
+            if (funcPtrGetVideoDownInfo == IntPtr.Zero)
+            {
+                FreeLibrary(hModule);
+                Trace.WriteLine("비디오 정보를 가져오지 못했습니다.");
+                return;
+            }
             getVideoDownInfo = (GetVideoDownInfo)Marshal.GetDelegateForFunctionPointer(funcPtrGetVideoDownInfo, typeof(GetVideoDownInfo));
 
-            // The parser fills these 512-char buffers. Because they start as null chars,
-            // StringTrim can cut each result at its first null.
-            char[] NullChar512 = new char[512];
-            string checkString = new string(NullChar512);
-            string fileName = new string(NullChar512);
-            string fileURL = new string(NullChar512);
+            // The parser fills these 512-char buffers, which are copied back after the call.
+            StringBuilder checkString = new StringBuilder(512);
+            StringBuilder fileName = new StringBuilder(512);
+            StringBuilder fileURL = new StringBuilder(512);
             #endregion
 
             int state = getVideoDownInfo(url, checkString, fileName, fileURL);
 
-            FreeLibrary(((IntPtr)hModule).ToInt32());
+            FreeLibrary(hModule);
 
             // The parser returns 1 when it found video information.
             if (state == 1)
             {
-                saveDownloadFile(fileName, fileURL, checkString, url);                
+                saveDownloadFile(fileName.ToString(), fileURL.ToString(), checkString.ToString(), url);                
                 
                 return;                
             }          
@@ -319,11 +326,13 @@ namespace NordeZo
                 CreateDownloadManager();
                 #endregion
 
+                int tries = 0;
                 do
                 {
+                    if (tries++ > 0) System.Threading.Thread.Sleep(100);
                     EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
                 }
-                while (hDMModule == IntPtr.Zero);
+                while (hDMModule == IntPtr.Zero && tries < 120);
 
                 #region 포맷에 맞게 문자열 재조합
                 StringBuilder sb = new StringBuilder();

@@ -15,14 +15,11 @@
 
 #define WINDOW_DIR "/tmp/win32-windows"
 #define WM_COPYDATA 0x004A
-#define MODULES 64
 
 typedef struct { intptr_t dwData; int cbData; char *lpData; } COPYDATASTRUCT;
 typedef int (*WNDENUMPROC)(intptr_t hwnd, int lParam);
 /* A message as the window's process receives it; the WM_COPYDATA bytes follow it. */
 typedef struct { int msg; intptr_t wParam; } MESSAGE;
-
-static void *modules[MODULES];
 
 static void window_path(char *path, size_t size, intptr_t hwnd, const char *suffix)
 {
@@ -82,33 +79,21 @@ int SendMessage(intptr_t hwnd, int msg, intptr_t wParam, intptr_t lParam)
     return sent == (ssize_t)size;
 }
 
-/* Takes a Windows path and returns a small positive handle, as on 32-bit Windows. */
-intptr_t LoadLibrary(const char *name)
+/* Takes a Windows path and returns the module's handle, as wide as a pointer, or 0. */
+void *LoadLibrary(const char *name)
 {
     char path[4096];
     snprintf(path, sizeof path, "%s", name);
     for (char *c = path; *c; c++) if (*c == '\\') *c = '/';
-    void *module = dlopen(path, RTLD_NOW);
-    if (!module) return 0;
-    for (int i = 1; i < MODULES; i++) {
-        if (!modules[i]) {
-            modules[i] = module;
-            return i;
-        }
-    }
-    dlclose(module);
-    return 0;
+    return dlopen(path, RTLD_NOW);
 }
 
-void *GetProcAddress(int module, const char *name)
+void *GetProcAddress(void *module, const char *name)
 {
-    return module > 0 && module < MODULES && modules[module] ? dlsym(modules[module], name) : NULL;
+    return module ? dlsym(module, name) : NULL;
 }
 
-int FreeLibrary(int module)
+int FreeLibrary(void *module)
 {
-    if (module <= 0 || module >= MODULES || !modules[module]) return 0;
-    dlclose(modules[module]);
-    modules[module] = NULL;
-    return 1;
+    return module && dlclose(module) == 0;
 }

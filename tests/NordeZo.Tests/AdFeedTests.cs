@@ -66,5 +66,18 @@ namespace NordeZo.Tests
             PumpUntil(() => button.DropDownItems.Count > 5, 3);
             Assert.Equal(5, button.DropDownItems.Count);
         }
+
+        [Fact]
+        public void AKeywordWithAnAmpersandIsSentWhole()
+        {
+            NordeZo band = KeywordSearchTests.NewBand();
+            new AdListItem(band, "키보드&마우스", "", "", null);
+            ToolStripSplitButton button = (ToolStripSplitButton)band.Toolbar.Items[5];
+
+            button.PerformButtonClick();
+            PumpUntil(() => button.DropDownItems.Count > 2, 20);
+            Assert.Equal(3, button.DropDownItems.Count);
+            Assert.Equal("로지텍 무선 키보드&마우스 세트", ((ToolStripControlHost)button.DropDownItems[2]).Control.Controls[2].Text);
+        }
     }
 }

@@ -63,6 +63,12 @@ namespace NordeZo.Tests
             band.Toolbar.Items[0].PerformClick();
             Assert.Empty(Managers());
 
+            // No parser in the folder.
+            band.toolbarFolder = Path.GetTempPath();
+            band.Toolbar.Items[0].PerformClick();
+            band.toolbarFolder = NordeZo.InstalledPath;
+            Assert.Empty(Managers());
+
             object none = null;
             band.Explorer.Navigate(Video, ref none, ref none, ref none, ref none);
             band.Toolbar.Items[0].PerformClick();
@@ -130,6 +136,25 @@ namespace NordeZo.Tests
             Assert.Equal("Synono Download Manager is open\n" + expected + expected, File.ReadAllText(output));
             Assert.Single(Managers());
             File.Delete(output);
+        }
+
+        [Fact]
+        public void ClicksGiveUpWhenTheManagerRunsWithoutItsWindow()
+        {
+            string manager = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "windowless")).FullName, "SynonoDownloadManager.exe");
+            File.Copy("/bin/sleep", manager, true);
+            Process.Start(manager, "60");
+            Thread clicks = new Thread(() =>
+            {
+                NordeZo band = KeywordSearchTests.NewBand(Video);
+                band.SaveString("dateCopyrightNotification", Today());
+                band.Toolbar.Items[1].PerformClick();
+                band.Toolbar.Items[0].PerformClick();
+            });
+            clicks.IsBackground = true;
+            clicks.Start();
+            Assert.True(clicks.Join(40000));
+            Assert.False(File.Exists(List));
         }
 
         [Fact]
