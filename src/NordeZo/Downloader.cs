@@ -55,17 +55,17 @@ namespace NordeZo
         private const int WM_USER = 0x0400;
         private const int WM_COPYDATA = 0x004A;
 
-        internal Downloader(NordeZo engine, string buttonText, string buttonTooltip, Image img, Image img2)
+        internal Downloader(NordeZo engine, string buttonText, string buttonTooltip, Image img, Image listImage)
             : base(engine, img)
         {
-            Create(buttonText, buttonTooltip, img2);
+            Create(buttonText, buttonTooltip, listImage);
         }
 
         private System.Windows.Forms.ToolStripButton downloadButton;
         private System.Windows.Forms.ToolStripButton downloadList;
 
         private IntPtr hModule;
-        private IntPtr hDMModule;
+        private IntPtr hDMWindow;
 
         private IntPtr funcPtrGetVideoDownInfo;
 
@@ -89,20 +89,20 @@ namespace NordeZo
         /// </summary>
         internal bool ExitDownloadManager()
         {
-            // WindowEnum clears and then sets hDMModule, so each enumeration refreshes the handle.
+            // WindowEnum clears and then sets hDMWindow, so each enumeration refreshes the handle.
             EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
-            if (hDMModule == IntPtr.Zero) return true;
+            if (hDMWindow == IntPtr.Zero) return true;
 
-            SendMessage(hDMModule, WM_USER, new IntPtr(1001), IntPtr.Zero);
+            SendMessage(hDMWindow, WM_USER, new IntPtr(1001), IntPtr.Zero);
 
             for (int i = 0; i <= 11; i++)
             {
                 System.Threading.Thread.Sleep(1000);
                 EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
-                if (hDMModule == IntPtr.Zero) break;
+                if (hDMWindow == IntPtr.Zero) break;
             }
 
-            if (hDMModule == IntPtr.Zero) return true;
+            if (hDMWindow == IntPtr.Zero) return true;
             return false;
         }
         #endregion
@@ -113,7 +113,7 @@ namespace NordeZo
             get { return ToolbarItemType.Downloader; }
         }
 
-        private void Create(string buttonText, string buttonTooltip, Image img)
+        private void Create(string buttonText, string buttonTooltip, Image listImage)
         {
             Reset();
 
@@ -128,7 +128,7 @@ namespace NordeZo
             downloadButton.Click += new EventHandler(downloadButton_Click);
 
             downloadList.ToolTipText = "다운로드 목록을 볼 수 있습니다.";
-            downloadList.Image = img;
+            downloadList.Image = listImage;
             downloadList.Text = "목록";
             downloadList.Click += new EventHandler(downloadList_Click);
 
@@ -206,19 +206,19 @@ namespace NordeZo
                 if (tries++ > 0) System.Threading.Thread.Sleep(100);
                 EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
             }
-            while (hDMModule == IntPtr.Zero && tries < 120);
+            while (hDMWindow == IntPtr.Zero && tries < 120);
 
-            SendMessage(hDMModule, WM_USER, new IntPtr(1000), IntPtr.Zero);
+            SendMessage(hDMWindow, WM_USER, new IntPtr(1000), IntPtr.Zero);
         }
 
         /// <summary>
         /// EnumWindows callback. Returning 0 stops the enumeration at the matching window.
-        /// hDMModule is reset for every window visited, so afterwards it is non-zero only if a
+        /// hDMWindow is reset for every window visited, so afterwards it is non-zero only if a
         /// match stopped the walk.
         /// </summary>
         private int WindowEnum(IntPtr hWnd, int lParam)
         {
-            hDMModule = IntPtr.Zero;
+            hDMWindow = IntPtr.Zero;
 
             // The title buffer holds 260 chars. StringTrim cuts the title at its first control
             // character.
@@ -228,7 +228,7 @@ namespace NordeZo
 
             if (controlText == "Synono Download Manager")
             {
-                hDMModule = hWnd;
+                hDMWindow = hWnd;
                 return 0;
             }
 
@@ -268,19 +268,19 @@ namespace NordeZo
             getVideoDownInfo = (GetVideoDownInfo)Marshal.GetDelegateForFunctionPointer(funcPtrGetVideoDownInfo, typeof(GetVideoDownInfo));
 
             // The parser fills these 512-char buffers, which are copied back after the call.
-            StringBuilder checkString = new StringBuilder(512);
-            StringBuilder fileName = new StringBuilder(512);
-            StringBuilder fileURL = new StringBuilder(512);
+            StringBuilder fileUrl = new StringBuilder(512);
+            StringBuilder title = new StringBuilder(512);
+            StringBuilder fileType = new StringBuilder(512);
             #endregion
 
-            int state = getVideoDownInfo(url, checkString, fileName, fileURL);
+            int state = getVideoDownInfo(url, fileUrl, title, fileType);
 
             FreeLibrary(hModule);
 
             // The parser returns 1 when it found video information.
             if (state == 1)
             {
-                saveDownloadFile(fileName.ToString(), fileURL.ToString(), checkString.ToString(), url);                
+                saveDownloadFile(title.ToString(), fileType.ToString(), fileUrl.ToString(), url);                
                 
                 return;                
             }          
@@ -332,7 +332,7 @@ namespace NordeZo
                     if (tries++ > 0) System.Threading.Thread.Sleep(100);
                     EnumWindows(new EnumWindowsProc(this.WindowEnum), 0);
                 }
-                while (hDMModule == IntPtr.Zero && tries < 120);
+                while (hDMWindow == IntPtr.Zero && tries < 120);
 
                 #region 포맷에 맞게 문자열 재조합
                 StringBuilder sb = new StringBuilder();
@@ -345,7 +345,7 @@ namespace NordeZo
                 #endregion
 
                 #region WM 전달 메서드
-                sendWindowsStringMessage(hDMModule, new IntPtr(1001), strMsg);
+                sendWindowsStringMessage(hDMWindow, new IntPtr(1001), strMsg);
                 #endregion
             }
             catch (Exception e)
