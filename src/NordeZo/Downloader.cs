@@ -61,8 +61,8 @@ namespace NordeZo
             Create(buttonText, buttonTooltip, listImage);
         }
 
-        private System.Windows.Forms.ToolStripButton downloadButton;
-        private System.Windows.Forms.ToolStripButton downloadList;
+        private ToolStripButton downloadButton;
+        private ToolStripButton downloadList;
 
         private IntPtr hModule;
         private IntPtr hDMWindow;
@@ -122,7 +122,7 @@ namespace NordeZo
 
             downloadButton.ToolTipText = buttonTooltip;
             downloadButton.Image = this.Image;
-            downloadButton.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            downloadButton.ImageAlign = ContentAlignment.MiddleLeft;
             downloadButton.ImageScaling = ToolStripItemImageScaling.None;
             downloadButton.Text = buttonText;
             downloadButton.Click += new EventHandler(downloadButton_Click);
@@ -180,14 +180,13 @@ namespace NordeZo
 
             if (hWnd.ToInt32() > 0)
             {
-                byte[] sarr = System.Text.Encoding.Default.GetBytes(strMsg);
-                int len = sarr.Length;
+                byte[] sarr = Encoding.Default.GetBytes(strMsg);
                 COPYDATASTRUCT cds;
                 cds.dwData = (IntPtr)100;
                 cds.lpData = strMsg;
                 // cbData is the byte length in the default ANSI code page plus one for the
                 // terminating null, matching the LPStr marshaling of lpData.
-                cds.cbData = len + 1;
+                cds.cbData = sarr.Length + 1;
 
                 result = SendMessage(hWnd, WM_COPYDATA, wParam, ref cds);
             }
@@ -222,7 +221,7 @@ namespace NordeZo
 
             // The title buffer holds 260 chars. StringTrim cuts the title at its first control
             // character.
-            System.Text.StringBuilder text = new System.Text.StringBuilder(260, 260);
+            StringBuilder text = new StringBuilder(260, 260);
             GetWindowText(hWnd, text, text.Capacity);
             string controlText = StringTrim(text.ToString());
 
@@ -295,8 +294,7 @@ namespace NordeZo
         private string StringTrim(string value)
         {
             string returnString = null;
-            char[] s = value.ToCharArray();
-            foreach (char ch in s)
+            foreach (char ch in value)
             {
                 if (Char.IsControl(ch))
                 {
