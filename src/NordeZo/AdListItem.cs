@@ -63,10 +63,10 @@ namespace NordeZo
             AddDropDownSearchItem(strKeyword);
 
             items.Add(linkListButton);
-            #endregion
 
             engine.Toolbar.Items.AddRange(items.ToArray());
         }
+        #endregion
 
         #region 광고링크 드랍다운 관련
         /// <summary>
@@ -91,7 +91,7 @@ namespace NordeZo
         {
             #region 변수 선언
             string wMall = null;
-            string hproduct = null;
+            string wProduct = null;
             string wPrice = null;
             string wCupon = null;
             string wDelivery = null;
@@ -124,7 +124,7 @@ namespace NordeZo
 
                     xtr.ReadToFollowing("product");
                     xtr.Read();
-                    hproduct = xtr.Value;
+                    wProduct = xtr.Value;
 
                     xtr.ReadToFollowing("price");
                     xtr.Read();
@@ -171,7 +171,7 @@ namespace NordeZo
                     whref = "http://ad.example/redirect.php?redirectUrl=" + HttpUtility.UrlEncode(whref);
                     // Written from the worker thread. The UI thread reads the list only after the
                     // completion flag is set.
-                    adListItem.alAds.Add(new AdInfo(wMall, hproduct, wPrice, wCupon, wDelivery, wPoint, wCard, wimg60, wimg100, wimg150, wimg200, whref));
+                    adListItem.alAds.Add(new AdInfo(wMall, wProduct, wPrice, wCupon, wDelivery, wPoint, wCard, wimg60, wimg100, wimg150, wimg200, whref));
                 }
 
                 adListItem.blnXmlReadCompleted = true;
