@@ -25,13 +25,13 @@ namespace BandObjectLib
     [Flags]
     public enum BrowserNavConstants : int
     {
-        navOpenInNewWindow = 0x0001,//Display te results in a new window.
+        navOpenInNewWindow = 0x0001,//Display the results in a new window.
         navOpenInBackgroundTab = 0x1000,//Causes the new tab to be opened in the background. IE7: Windows Vista only.
-        navNoHistory = 0x0002,//Do not add te resource to te history list.
-        navNoReadFromCache = 0x0004,//Do not read from te disk cache for this navigation.
-        navNoWriteToCache = 0x0008,//Do not write to te disk cache for this navigation.
-        navAllowAutosearch = 0x0010,//If te resource is not found, autosearch from te address bar.
-        navBrowserBar = 0x0020,//Navigate to te Uniform Resource Locator (URL) in a browser bar. A browser bar can be, for example, te Search bar or te Favorites bar.
+        navNoHistory = 0x0002,//Do not add the resource to the history list.
+        navNoReadFromCache = 0x0004,//Do not read from the disk cache for this navigation.
+        navNoWriteToCache = 0x0008,//Do not write to the disk cache for this navigation.
+        navAllowAutosearch = 0x0010,//If the resource is not found, autosearch from the address bar.
+        navBrowserBar = 0x0020,//Navigate to the Uniform Resource Locator (URL) in a browser bar. A browser bar can be, for example, the Search bar or the Favorites bar.
         navHyperlink = 0x0040 //Navigation is a result of a hyperlink.
     }
 
@@ -111,11 +111,11 @@ namespace BandObjectLib
     [Guid("012DD920-7B26-11D0-8CA9-00A0C92DBFE8")]
     public interface IDockingWindow
     {
-        // Return the HWND of te window being hosted.
+        // Return the HWND of the window being hosted.
         void GetWindow(out IntPtr phwnd);
 
         // Required if we want to enter context-sensitive help mode.
-        // Can return E_NOTIMPL. te Band Site currently does not call tis.
+        // Can return E_NOTIMPL. The Band Site currently does not call this.
         void ContextSensitiveHelp(
             [In]
             bool fEnterMode);
@@ -125,12 +125,12 @@ namespace BandObjectLib
             [In]
             bool fShow);
 
-        // Close te window.
+        // Close the window.
         void CloseDW(
             [In]
             uint dwReserved);
 
-        // Don't actually resize te window, just give back the requested
+        // Don't actually resize the window, just give back the requested
         // dimensions in pRect.
         void ResizeBorderDW(
             IntPtr prcBorder,
